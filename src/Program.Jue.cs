@@ -1,0 +1,7 @@
+namespace 猫娘
+{
+    public partial class Program
+    {
+        private static void DoJue() { }
+    }
+}
