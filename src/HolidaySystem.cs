@@ -255,6 +255,7 @@ namespace 猫娘
 
         public static bool CheckTransition()
         {
+            Load();
             CatStage stage = StageForDay(Program.days?.day ?? 1);
             // A stage read from the marker is compared against the current day, so a save that is
             // behind triggers one transition straight to the present stage, with only that stage's

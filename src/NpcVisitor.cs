@@ -123,6 +123,7 @@ namespace 猫娘
         /// <summary>Counts down the visitor's stay; the NPC leaves when it runs out</summary>
         public static void ConsumeStay()
         {
+            Load();
             if (!IsVisiting) return;
             _visitorStays--;
             MarkerManager.Set("npc_stays", _visitorStays.ToString());
