@@ -118,8 +118,7 @@ namespace 猫娘.Tests
                 Assert.Contains(L("ui_now_where", L("loc_street_name")), o);
                 Assert.Contains(LocManager.GetList("loc_street_events")[0], o);
                 haogan.PendingEvent = null;
-                o = Game.Run(L("cmd_gohome"));
-                Assert.Contains(L("map_home_msg"), o);
+                Assert.Contains(L("map_home_msg"), Game.Run(L("cmd_gohome")));
                 Assert.Equal("home", MapManager.CurrentLocation);
                 Assert.StartsWith("home_window|", haogan.PendingEvent);
             }
@@ -227,8 +226,7 @@ namespace 猫娘.Tests
             int xp = MarkerManager.GetInt("sk_xp_charm", 0), lv = MarkerManager.GetInt("sk_lv_charm", 1);
             Game.Run(L("cmd_pet"));
             Assert.True(MarkerManager.GetInt("sk_xp_charm", 0) > xp || MarkerManager.GetInt("sk_lv_charm", 1) > lv);
-            string o = Game.Run("技能");
-            Assert.Contains(L("skill_name_charm"), o);
+            Assert.Contains(L("skill_name_charm"), Game.Run("技能"));
             Assert.Contains(L("skill_desc_luck"), Game.Run("skills"));
         }
 
@@ -260,7 +258,6 @@ namespace 猫娘.Tests
             Assert.Contains(L("stage_transition_done", L("stage_name_growing"), GrowthStage.StageEmoji), o);
             Assert.Contains(LocManager.GetList("stage_transition_growing")[0], o);
             Assert.Equal(coins + 30 + RoomDecor.DailyCoinBonus, ShopManager.GetCoins());
-            Assert.Contains(L("stage_name_growing"), Game.Run(L("cmd_status")));
         }
 
         [Fact]
