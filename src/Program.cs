@@ -516,9 +516,9 @@ namespace 猫娘
                 }
             }
             string bannerText = LocManager.Get("ui_welcome_banner");
-            ConsoleHelper.WriteColored("╔══════════════════════════════════╗", ConsoleColor.Yellow);
-            ConsoleHelper.WriteColored("║         " + bannerText + PadWelcomeText(bannerText) + "║", ConsoleColor.Yellow);
-            ConsoleHelper.WriteColored("╚══════════════════════════════════╝", ConsoleColor.Yellow);
+            ConsoleHelper.WriteColoredLine("╔══════════════════════════════════╗", ConsoleColor.Yellow);
+            ConsoleHelper.WriteColoredLine("║         " + bannerText + PadWelcomeText(bannerText) + "║", ConsoleColor.Yellow);
+            ConsoleHelper.WriteColoredLine("╚══════════════════════════════════╝", ConsoleColor.Yellow);
             ConsoleHelper.WriteLine();
             if (canRegister)
                 ConsoleHelper.WriteCat(LocManager.Get("ui_sign_remind", master, 猫娘.haogan.time(), registerCount, LocManager.Get("cmd_sign")));
