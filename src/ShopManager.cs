@@ -72,7 +72,7 @@ namespace 猫娘
             int cost = Prices[id] * qty;
             if (!SpendCoins(cost))
             { ConsoleHelper.WriteCat(LocManager.Get("shop_no_coin")); ConsoleHelper.WriteLine(); return; }
-            Program.item.getitem(id, qty);
+            if (!Program.item.getitem(id, qty)) { AddCoins(cost); return; } // 背包放不下：退回喵币
             Program.item.saveitemquantity();
             ConsoleHelper.WriteSuccess(LocManager.Get("shop_buy_ok", LocManager.Get("item_name_" + id) + " x" + qty, cost));
             ConsoleHelper.WriteLine();

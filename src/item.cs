@@ -149,10 +149,14 @@ namespace 猫娘
             }
         }
 
-        public void getitem(int id, int count)
+        // 背包满时不收新种类，告知并返回 false
+        public bool getitem(int id, int count)
         {
-            if (id < 0 || id >= quantity.Length) return;
+            if (id < 0 || id >= quantity.Length) return false;
+            if (!InventorySystem.CanHold(id))
+            { ConsoleHelper.WriteCat(LocManager.Get("bag_full", name[id])); ConsoleHelper.WriteLine(); return false; }
             quantity[id] += count;
+            return true;
         }
 
         // n 件 0~7 的随机物品，逐件告知
@@ -161,8 +165,7 @@ namespace 猫娘
             for (int i = 0; i < n; i++)
             {
                 int id = _rand.Next(0, 8);
-                getitem(id, 1);
-                ConsoleHelper.WriteSuccess(LocManager.Get("item_got", name[id]));
+                if (getitem(id, 1)) ConsoleHelper.WriteSuccess(LocManager.Get("item_got", name[id]));
             }
             saveitemquantity();
         }
