@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Web.Script.Serialization;
 
 namespace 猫娘
 {
@@ -31,6 +32,10 @@ namespace 猫娘
         {
             _table = ReadBuiltIn(CurrentLang) ?? new Dictionary<string, string>();
             _loaded = true;
+            // 外部语言文件（nya lang load）盖在内置表上
+            string err, ext = GetExternalPath();
+            var table = ext != null ? ReadExternal(ext, out err) : null;
+            if (table != null) foreach (var kv in table) _table[kv.Key] = kv.Value;
         }
 
         // 读取内置表；未知语言为 null
@@ -81,10 +86,67 @@ namespace 猫娘
         }
 
         public static string ExportCurrentLang() { return ExportLang(CurrentLang); }
-        public static string ExportAllLangs() { return null; }
-        public static string ExportLang(string lang) { return null; }
-        public static string SetExternalPath(string path) { return "not supported"; }
-        public static string GetExternalPath() { return null; }
-        public static void ResetExternalPath() { }
+
+        // 全部语言：{ "zh": {...}, "en": {...}, "ja": {...} }
+        public static string ExportAllLangs()
+        {
+            var all = new Dictionary<string, object>();
+            foreach (string l in Langs) all[l] = ReadBuiltIn(l) ?? new Dictionary<string, string>();
+            return new JavaScriptSerializer().Serialize(all);
+        }
+
+        // 一种语言的内置表；未知代码为 null
+        public static string ExportLang(string lang)
+        {
+            var table = Array.IndexOf(Langs, lang?.ToLowerInvariant()) >= 0 ? ReadBuiltIn(lang.ToLowerInvariant()) : null;
+            return table == null ? null : new JavaScriptSerializer().Serialize(table);
+        }
+
+        // 载入导出的 JSON 表（盖在内置表上），路径存入 config/lang_path.dat；成功为 null，否则为原因
+        public static string SetExternalPath(string path)
+        {
+            string err;
+            var ext = ReadExternal(path, out err);
+            if (ext == null) return err;
+            path = Path.GetFullPath(path);
+            Directory.CreateDirectory(Path.GetDirectoryName(PathFile));
+            File.WriteAllText(PathFile, path);
+            foreach (var kv in ext) _table[kv.Key] = kv.Value;
+            return null;
+        }
+
+        public static string GetExternalPath()
+        {
+            try { return File.Exists(PathFile) ? File.ReadAllText(PathFile).Trim() : null; } catch { return null; }
+        }
+
+        public static void ResetExternalPath()
+        {
+            if (File.Exists(PathFile)) File.Delete(PathFile);
+            Load();
+        }
+
+        private static string PathFile => Path.Combine(Constants.BaseDataDir, Constants.ConfigDir, "lang_path.dat");
+
+        // 单语言表，或 all 导出里当前语言的那一张；值须全是字符串
+        private static Dictionary<string, string> ReadExternal(string path, out string err)
+        {
+            err = null;
+            if (!File.Exists(path)) { err = "file not found: " + path; return null; }
+            object obj;
+            try { obj = new JavaScriptSerializer().DeserializeObject(File.ReadAllText(path, Encoding.UTF8)); }
+            catch (Exception e) { err = "not a JSON table: " + e.Message; return null; }
+            var dict = obj as Dictionary<string, object>;
+            if (dict != null && dict.ContainsKey(CurrentLang) && dict[CurrentLang] is Dictionary<string, object>)
+                dict = (Dictionary<string, object>)dict[CurrentLang];
+            var table = dict != null ? new Dictionary<string, string>() : null;
+            if (dict != null) foreach (var kv in dict)
+            {
+                if (!(kv.Value is string)) { table = null; break; }
+                table[kv.Key] = (string)kv.Value;
+            }
+            if (table == null) err = "not a table of texts: " + path;
+            return table;
+        }
     }
 }
