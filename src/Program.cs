@@ -72,10 +72,11 @@ namespace 猫娘
             }
             catch { }
             // The new process is started before this one exits, so the command line the user
-            // started with is kept.
+            // started with is kept. Under Mono this one waits for it, so it keeps the terminal.
             string exe = Assembly.GetExecutingAssembly().Location;
             string extraArgs = startupArgs != null ? string.Join(" ", startupArgs) : "";
-            Process.Start(exe, extraArgs);
+            Process child = Process.Start(exe, extraArgs);
+            if (Environment.OSVersion.Platform == PlatformID.Unix) { haogan.timer.Stop(); child.WaitForExit(); }
             Environment.Exit(0);
         }
 
@@ -1026,14 +1027,15 @@ namespace 猫娘
             {
                 ConsoleHelper.WriteSystem(LocManager.Get("reset_ing"));
                 Thread.Sleep(1000);
-                // Deletes all save data, then starts a fresh process before exiting. SafeShutdown
-                // then saves the subsystems that are still in memory.
+                // Deletes all save data, then starts a fresh process before exiting. It exits
+                // without saving, so the old game in memory is not written back.
                 SaveHelper.DeleteDataDir();
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.WriteSystem(LocManager.Get("reset_done"));
                 Thread.Sleep(3000);
-                Process.Start(Assembly.GetExecutingAssembly().Location);
-                SafeShutdown(0);
+                Process child = Process.Start(Assembly.GetExecutingAssembly().Location);
+                if (Environment.OSVersion.Platform == PlatformID.Unix) { haogan.timer.Stop(); child.WaitForExit(); }
+                Environment.Exit(0);
             }
             else { ConsoleHelper.WriteSystem(LocManager.Get("reset_cancel")); }
         }
