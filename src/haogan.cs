@@ -50,10 +50,46 @@ namespace 猫娘
             return LocManager.Get("time_evening");
         }
 
-        public void speak(int minMs, int maxMs) { }
+        // 闲聊间隔（毫秒）与禁言状态
+        private static int _minMs, _maxMs;
+        private static bool _muted = true;
 
-        public void speak(bool on) { }
+        public void speak(int minMs, int maxMs)
+        {
+            _minMs = minMs; _maxMs = maxMs; _muted = false;
+            Arm();
+        }
 
-        public void Timer_Elapsed(object sender, ElapsedEventArgs e) { }
+        // false = 禁言（停表）；true = 恢复说话
+        public void speak(bool on)
+        {
+            _muted = !on;
+            if (on) Arm(); else timer.Stop();
+        }
+
+        private static void Arm()
+        {
+            if (_muted || _maxMs <= 0) return;
+            timer.Stop();
+            lock (_rand) timer.Interval = _rand.Next(_minMs, _maxMs + 1);
+            timer.Start();
+        }
+
+        // 计时线程：只说一句闲话或排一个互动事件，从不读输入
+        public void Timer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            int roll; lock (_rand) roll = _rand.Next(100);
+            if (string.IsNullOrEmpty(PendingEvent) && roll < 20)
+                PendingEvent = RandomEvents.Next();
+            else
+            {
+                int v = get();
+                string[] lines = LocManager.GetList(v <= 40 ? "idle_lines_0" : v <= 90 ? "idle_lines_1" : v <= 150 ? "idle_lines_2" : "idle_lines_3");
+                string line; lock (_rand) line = lines[_rand.Next(lines.Length)];
+                ConsoleHelper.WriteLine();
+                ConsoleHelper.WriteCat(line.Replace("{0}", Program.master));
+            }
+            Arm();
+        }
     }
 }
