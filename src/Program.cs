@@ -1088,6 +1088,7 @@ namespace 猫娘
                 string nc = !string.IsNullOrEmpty(callerName) ? callerName : LocManager.Get("sys_nya_default_caller");
                 ConsoleHelper.WriteSuccess(LocManager.Get("sign_ok_new", nc, 1)); ShopManager.AddCoins(10); item.randomgetitem(1); ConsoleHelper.WriteLine();
                 TaskManager.OnAction("sign");
+                PhotoAlbum.Snap("first_sign");
             }
         }
 
