@@ -51,6 +51,7 @@ namespace 猫娘.Tests
             string type = ev.Split('|')[0];
             Assert.Contains(type, new[] { "hungry", "play", "approach", "lap", "gift", "future", "draw", "sing", "dance", "clean", "magic", "story" });
             Assert.DoesNotContain("event_", ev);
+            Program.haogan.value(100);
             int aff = Program.haogan.get(), act = Program.days.get_available_action();
             string o = Game.Capture(() => Game.Call("HandleInteractiveEvent"), "2\n");
             Assert.Contains(ev.Substring(type.Length + 1), o);
@@ -64,12 +65,12 @@ namespace 猫娘.Tests
         public void HungryEventAnsweredWithOneEatsAFish()
         {
             item.quantity[0] = 2;
-            int aff = Program.haogan.get();
+            Program.haogan.value(100);
             haogan.PendingEvent = "hungry|" + L("event_hungry_msg");
             string o = Game.Capture(() => Game.Call("HandleInteractiveEvent"), "1\n");
             Assert.Contains(L("event_hungry_fish_pos", Program.name), o);
             Assert.Equal(1, item.quantity[0]);
-            Assert.Equal(Math.Min(aff + 3, Constants.MaxAffection), Program.haogan.get());
+            Assert.Equal(103, Program.haogan.get());
         }
 
         [Fact]
