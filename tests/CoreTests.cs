@@ -7,7 +7,7 @@ namespace 猫娘.Tests
 {
     public class CoreTests
     {
-        public CoreTests() { Game.FreshDay(); }
+        public CoreTests() { Game.FreshDay(); MarkerManager.Set("bag_slots", "40"); }
 
         static string L(string key, params object[] args) { return LocManager.Get(key, args); }
 

@@ -20,6 +20,7 @@ namespace 猫娘.Tests
         public WorldTests()
         {
             Game.FreshDay();
+            MarkerManager.Set("bag_slots", "40"); // room for every kind the drops bring
             haogan.PendingEvent = null;
             Program.haogan.value(200);
             Game.Capture(() => Program.haogan.change(0, true)); // pays the affection quests now
