@@ -609,9 +609,10 @@ namespace 猫娘
                             File.Copy(exe, exe + ".bak", true);
                             // The updater receives the download address, the checksum file address
                             // and the target exe name, and this process then exits so that its exe
-                            // can be replaced.
+                            // can be replaced. It exits without saving: this runs at start, before
+                            // the save is loaded, and markers are written as they are set.
                             Process.Start("updata.exe", "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
-                            SafeShutdown(0);
+                            Environment.Exit(0);
                         }
                     }
                 }
