@@ -591,17 +591,17 @@ namespace 猫娘
         {
             try
             {
-                int currentVersion = int.Parse(Assembly.GetExecutingAssembly().GetName().Version.ToString().Replace(".", ""));
+                Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 using (var wc = NewWebClient())
                 {
                     byte[] bytes = wc.DownloadData("https://mirror.nekocat.example/c%23/nya-aicoding/version.txt");
-                    string versionStr = Encoding.Default.GetString(bytes).Replace(".", "");
                     string rawVersion = Encoding.Default.GetString(bytes);
-                    if (currentVersion < int.Parse(versionStr))
+                    if (currentVersion < new Version(rawVersion))
                     {
                         ConsoleHelper.WriteCat(LocManager.Get("sys_update_avail", rawVersion,
                             Assembly.GetExecutingAssembly().GetName().Version.ToString()));
-                        if (Console.ReadLine() == "y")
+                        // The updater is verified (and fetched again if needed) before it is run.
+                        if (Console.ReadLine() == "y" && EnsureUpdateTool())
                         {
                             string exe = Assembly.GetExecutingAssembly().Location;
                             // The running exe is copied to .bak before the updater starts. The
@@ -637,17 +637,16 @@ namespace 猫娘
                 Thread.Sleep(1000);
                 try
                 {
-                    int currentVersion = int.Parse(Assembly.GetExecutingAssembly().GetName().Version.ToString().Replace(".", ""));
+                    Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
                     using (var wc = NewWebClient())
                     {
                         byte[] bytes = wc.DownloadData("https://mirror.nekocat.example/c%23/nya-aicoding/version.txt");
-                        string versionStr = Encoding.Default.GetString(bytes).Replace(".", "");
                         string rawVersion = Encoding.Default.GetString(bytes);
-                        if (currentVersion < int.Parse(versionStr))
+                        if (currentVersion < new Version(rawVersion))
                         {
                             ConsoleHelper.WriteCat(LocManager.Get("sys_update_avail", rawVersion,
                                 Assembly.GetExecutingAssembly().GetName().Version.ToString()));
-                            if (Console.ReadLine() == "y")
+                            if (Console.ReadLine() == "y" && EnsureUpdateTool())
                             {
                                 string exe = Assembly.GetExecutingAssembly().Location;
                                 File.Copy(exe, exe + ".bak", true);
@@ -655,7 +654,7 @@ namespace 猫娘
                                 SafeShutdown(0);
                             }
                         }
-                        else if (currentVersion >= int.Parse(versionStr))
+                        else if (currentVersion >= new Version(rawVersion))
                         {
                             ConsoleHelper.WriteCat(LocManager.Get("sys_latest"));
                             ConsoleHelper.WriteLine();
@@ -1050,7 +1049,7 @@ namespace 猫娘
         }
 
         private static void DoUseItem(bool isFeed = false) { ConsoleHelper.WriteCat(LocManager.Get("ui_use_prompt", master)); item.getitemlist(); try { int itemId = int.Parse(Console.ReadLine()); item.useitem(itemId, 1); TaskManager.OnAction("use"); if (isFeed) TaskManager.OnAction("feed"); } catch { ConsoleHelper.WriteCat(LocManager.Get("ui_use_fail", master)); } }
-        private static void DoUseItemById(string idStr, bool isFeed = false) { int itemId; if (int.TryParse(idStr, out itemId)) { item.useitem(itemId, 1); } else { ConsoleHelper.WriteCat(LocManager.Get("ui_use_fail", master)); } TaskManager.OnAction("use"); if (isFeed) TaskManager.OnAction("feed"); }
+        private static void DoUseItemById(string idStr, bool isFeed = false) { int itemId; if (int.TryParse(idStr, out itemId)) { item.useitem(itemId, 1); TaskManager.OnAction("use"); if (isFeed) TaskManager.OnAction("feed"); } else { ConsoleHelper.WriteCat(LocManager.Get("ui_use_fail", master)); } }
 
         private static void DoRegister()
         {

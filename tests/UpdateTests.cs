@@ -69,5 +69,41 @@ namespace 猫娘.Tests
             }
             finally { WebRequest.DefaultWebProxy = old; }
         }
+
+        // Serves the mirror's files from mirror_<name> in the test folder, with no network.
+        class LocalMirror : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri) { return WebRequest.Create(new Uri(Path.GetFullPath("mirror_" + Path.GetFileName(uri.LocalPath)))); }
+        }
+
+        static string CheckUpdate(string version, string stdin)
+        {
+            WebRequest.RegisterPrefix("https://mirror.nekocat.example/", new LocalMirror());
+            File.WriteAllText("mirror_version.txt", version);
+            try { return Game.Run(LocManager.Get("cmd_update"), stdin); }
+            finally { File.Delete("mirror_version.txt"); }
+        }
+
+        [Fact]
+        public void UpdateComparesVersionPartsAsNumbers()
+        {
+            string avail = LocManager.Get("sys_update_avail", "1.1", "1.0.0.0");
+            Assert.Contains(avail, CheckUpdate("1.1", "n\n"));
+            Assert.Contains(LocManager.Get("sys_latest"), CheckUpdate("0.9.9.99", ""));
+        }
+
+        [Fact]
+        public void UpdateNeverRunsAnUnverifiedUpdater()
+        {
+            File.WriteAllText("updata.exe", "not the updater");
+            File.WriteAllText("mirror_updata.exe", "not the updater either");
+            try
+            {
+                string o = CheckUpdate("1.0.0.1", "y\n");
+                Assert.Contains(LocManager.Get("sys_update_verify_updater_fail"), o);
+                Assert.False(File.Exists("updata.exe"));
+            }
+            finally { File.Delete("updata.exe"); File.Delete("mirror_updata.exe"); }
+        }
     }
 }
