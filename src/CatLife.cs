@@ -5,6 +5,8 @@ namespace 猫娘
 {
     public enum Season { Spring, Summer, Autumn, Winter }
 
+    public enum CatMood { Strange, Normal, Happy, Suki, Love }
+
     /// <summary>
     /// 心情：0 生闷气 .. 4 最开心，存在标记 mood；同一互动连做三次会腻。
     /// </summary>

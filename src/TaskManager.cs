@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Security.AccessControl;
-using System.Security.Cryptography;
 using System.Text;
 
-#region 源码\任务.cs
 namespace 猫娘
 {
     public static class TaskManager
@@ -58,7 +54,7 @@ namespace 猫娘
         public static void Load()
         {
             _daily.Clear(); _once.Clear();
-            string raw = SaveHelper.LoadEncrypted("save/tasks.nyasave");
+            string raw = SaveHelper.LoadEncrypted(Constants.TaskFile);
             if (string.IsNullOrEmpty(raw))
             {
                 InitOnce();
@@ -113,7 +109,7 @@ namespace 猫娘
                 sb.AppendLine(q.Id + "|" + q.Goal + "|" + q.Progress + "|" + q.Reward + (q.Claimed ? "|c" : ""));
             foreach (var q in _once)
                 sb.AppendLine(q.Id + "|" + q.Goal + "|" + q.Progress + "|" + q.Reward + (q.Claimed ? "|c" : ""));
-            SaveHelper.SaveEncrypted("save/tasks.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.TaskFile, sb.ToString());
         }
 
         public static void RefreshDaily()
@@ -193,7 +189,7 @@ namespace 猫娘
             string marker = "once_" + actionId;
             // The once list is told apart by reference, not by contents, so only the _once field
             // itself counts as the one-time list.
-            bool isOnce = (object)list == (object)_once;
+            bool isOnce = list == _once;
             for (int i = 0; i < list.Count; i++)
             {
                 Quest q = list[i];
@@ -230,7 +226,6 @@ namespace 猫娘
 
         public static void Display()
         {
-            int done;
             // 一次性任务（如果有未完成才显示）
             if (_once.Exists(q => !q.Claimed))
             {
@@ -252,7 +247,7 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 return;
             }
-            done = 0;
+            int done = 0;
             for (int i = 0; i < _daily.Count; i++)
             {
                 var q = _daily[i];
@@ -281,11 +276,3 @@ namespace 猫娘
         #endregion
     }
 }
-#endregion
-
-#region 源码\商店.cs
-namespace 猫娘
-{
-    public enum CatMood { Strange, Normal, Happy, Suki, Love }
-}
-#endregion
