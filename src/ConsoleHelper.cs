@@ -147,7 +147,7 @@ namespace 猫娘
         }
 
         /// <summary>
-        /// P1-5-7: 美化边框标题（╔═══════╗三层製价）
+        /// 美化边框标题（╔═══════╗ 三行）
         /// </summary>
         public static void DrawBox(string title, ConsoleColor color = ConsoleColor.Cyan)
         {
@@ -306,7 +306,6 @@ namespace 猫娘
 
         private static void ClearCurrentLine(int row)
         {
-            int _sr = Console.CursorTop;
             Console.SetCursorPosition(0, row);
             // Writes one column less than the width so the console does not wrap onto the next
             // row.
@@ -321,7 +320,6 @@ namespace 猫娘
             // screen.
             if (hintRow >= Console.WindowHeight) return;
 
-            int _sr = Console.CursorTop;
             Console.SetCursorPosition(0, hintRow);
             Console.Write(new string(' ', SafeWinWidth() - 1));
             Console.SetCursorPosition(0, hintRow);
@@ -372,7 +370,6 @@ namespace 猫娘
             int hintRow = promptRow + 1;
             if (hintRow >= Console.WindowHeight) return;
 
-            int _sr = Console.CursorTop;
             Console.SetCursorPosition(0, hintRow);
             Console.Write(new string(' ', SafeWinWidth() - 1));
             Console.SetCursorPosition(0, promptRow);

@@ -79,7 +79,7 @@ namespace 猫娘
             Directory.CreateDirectory(_dataDir);
         }
 
-        // P2-7: 跨盘符安全的目录移动（先尝试直接移动，失败则逐文件复制+删除）
+        // 跨盘符安全的目录移动（先尝试直接移动，失败则逐文件复制+删除）
         private static void MoveDirectoryFallback(string sourceDir, string destDir)
         {
             // Recurses into subfolders; files already at the destination are kept as they are, and
@@ -118,8 +118,8 @@ namespace 猫娘
         public const string AchievementFile = "save/achievements.nyasave";
         public const string CoinsFile = "save/coins.nyasave";
         public const string MemoryFile = "save/memories.nyasave";
-        public const string GardenFile = "save/garden.nyasave";   // P2#9: 开心值+小花园
-        public const string NpcFile = "save/npcs.nyasave";        // P2#7: 猫友圈
+        public const string GardenFile = "save/garden.nyasave";   // 小花园
+        public const string NpcFile = "save/npcs.nyasave";        // 猫友圈
 
         // 明文文件
         public const string DaysFile = "save/days.dat";

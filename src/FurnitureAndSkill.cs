@@ -59,7 +59,7 @@ namespace 猫娘
                 ConsoleHelper.WriteSuccess(LocManager.Get("decor_bought", LocManager.Get(item.desc)));
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.WriteCat(LocManager.Get("decor_joy", Program.name));
-                // P2#6: 购买家具 = "buy" 类型任务
+                // 购买家具 = "buy" 类型任务
                 TaskManager.OnAction("buy");
                 ConsoleHelper.WriteLine();
                 return;
@@ -166,7 +166,7 @@ namespace 猫娘
             ("luck", 1),
         };
 
-        // P1-1: 技能等级存 MarkerManager，役名存 LocManager
+        // 技能等级存 MarkerManager，技能名存 LocManager
         private static int SkillForAction(string actionId)
         {
             // Every unlisted action id, including null or unknown ones, lands on luck, so AddExp
@@ -230,7 +230,7 @@ namespace 猫娘
             }
 
             _skills[idx] = s;
-            // P1-1: 写入 MarkerManager
+            // 写入 MarkerManager
             MarkerManager.Set("sk_lv_" + s.Id, s.Level.ToString());
             // Both level and leftover exp are saved on every call, even when no level was gained.
             MarkerManager.Set("sk_xp_" + s.Id, s.Exp.ToString());
