@@ -26,7 +26,7 @@ namespace 猫娘
         private static bool jinyan = false;
         private static bool win7 = false;
         private static bool debug = false;
-        private static bool updata = true;
+        private static bool updateCheck = true;
         private static int dailyFortuneType = -1;
         private static string[] startupArgs;
         private static int _launchCount;
@@ -80,7 +80,7 @@ namespace 猫娘
             Environment.Exit(0);
         }
 
-        public static void pgiitem()
+        public static void RollItemDrop()
         {
             // Draws a value from 0 to 5 for the item drop. The lock serializes access to the
             // shared Random, which isn't safe for concurrent use.
@@ -189,11 +189,11 @@ namespace 猫娘
                     case "-d": case "d":
                         continue;
                     case "win7":
-                        updata = false;
+                        updateCheck = false;
                         win7 = true;
                         continue;
                     case "-n": case "n":
-                        updata = false;
+                        updateCheck = false;
                         continue;
                     case "MD5":
                         using (var writer = new StreamWriter("MD5.txt", false))
@@ -255,8 +255,8 @@ namespace 猫娘
         {
             var animRand = new Random();
             // Next(2, 4) returns 2 or 3, so the loop runs one or two times.
-            int prefix = animRand.Next(2, 4);
-            for (; prefix > 1; prefix--)
+            int rounds = animRand.Next(2, 4);
+            for (; rounds > 1; rounds--)
             {
                 ConsoleHelper.WriteColored(LocManager.Get("ui_startup") + ".", ConsoleColor.Yellow);
                 Thread.Sleep(animRand.Next(150, 200)); Console.Clear();
@@ -373,7 +373,7 @@ namespace 猫娘
                     }
                 }
             }
-            if (updata && !win7) { CheckUpdate(); }
+            if (updateCheck && !win7) { CheckUpdate(); }
             string bakPath = Assembly.GetExecutingAssembly().Location + ".bak";
             if (File.Exists(bakPath)) { File.Delete(bakPath); }
             Thread.Sleep(100);
@@ -386,7 +386,7 @@ namespace 猫娘
             gameSystem.initialization();
             // Timer is a static member of the haogan type, and its handler is the instance method
             // on the shared haogan object.
-            猫娘.haogan.timer.Elapsed += new System.Timers.ElapsedEventHandler(haogan.Timer_Elapsed);
+            猫娘.haogan.timer.Elapsed += haogan.Timer_Elapsed;
             item.initialization();
             InitItems();
             achievements = new AchievementManager();
@@ -962,7 +962,7 @@ namespace 猫娘
             TaskManager.OnAction("pet");
             MoodSystem.OnInteraction("pet");
             PhotoAlbum.Snap("first_pet");
-            pgiitem();
+            RollItemDrop();
             if (bonus > 1) ConsoleHelper.WriteSuccess(LocManager.Get("fortune_bonus"));
             ConsoleHelper.WriteLine();
         }
@@ -974,13 +974,13 @@ namespace 猫娘
             ConsoleHelper.WriteLine();
             int bonus = IsDoubleAffection() ? 2 : 1;
             bonus += GrowthStage.GetAffectionBonus("hug");
-            int moodMod2 = MoodSystem.GetAffectionModifier();
-            haogan.change(bonus + moodMod2, bonus + moodMod2 >= 0);
+            int moodMod = MoodSystem.GetAffectionModifier();
+            haogan.change(bonus + moodMod, bonus + moodMod >= 0);
             haogan.save(); days.change_action(1); days.save();
             TaskManager.OnAction("hug");
             MoodSystem.OnInteraction("hug");
             PhotoAlbum.Snap("first_hug");
-            pgiitem();
+            RollItemDrop();
             ConsoleHelper.WriteLine();
         }
 
@@ -1258,7 +1258,7 @@ namespace 猫娘
             TaskManager.OnAction("whine");
             MoodSystem.OnInteraction("whine");
             CountAndAchieve("cnt_whine", 5, "whine_5");
-            pgiitem();
+            RollItemDrop();
             ConsoleHelper.WriteLine();
         }
 
@@ -1323,7 +1323,7 @@ namespace 猫娘
             foreach (string l in lines)
             { ConsoleHelper.WriteCat(l.Replace("{0}", master)); ConsoleHelper.WriteLine(); Thread.Sleep(400); }
             haogan.change(2, true); haogan.save(); days.change_action(1); days.save();
-            pgiitem();
+            RollItemDrop();
             TaskManager.OnAction("tease");
             MoodSystem.OnInteraction("tease");
         }
@@ -1385,8 +1385,8 @@ namespace 猫娘
             return "deep";
         }
 
-        private static void DoJoke() { string[] jokes = LocManager.Get("joke_lines").Split('|'); ConsoleHelper.WriteCat(jokes[rand.Next(0, jokes.Length)].Replace("{0}", master).Replace("{1}", name)); ConsoleHelper.WriteLine(); haogan.change(1, true); haogan.save(); days.change_action(1); days.save(); TaskManager.OnAction("joke"); MoodSystem.OnInteraction("joke"); PhotoAlbum.Snap("first_joke"); pgiitem(); }
-        private static void DoChat() { string[] chats = LocManager.Get("chat_lines").Split('|'); ConsoleHelper.WriteCat(chats[rand.Next(0, chats.Length)].Replace("{0}", master)); ConsoleHelper.WriteLine(); haogan.change(1, true); haogan.save(); days.change_action(1); days.save(); TaskManager.OnAction("chat"); MoodSystem.OnInteraction("chat"); CountAndAchieve("cnt_chat", 20, "chat_20"); PhotoAlbum.Snap("first_chat"); pgiitem(); }
+        private static void DoJoke() { string[] jokes = LocManager.Get("joke_lines").Split('|'); ConsoleHelper.WriteCat(jokes[rand.Next(0, jokes.Length)].Replace("{0}", master).Replace("{1}", name)); ConsoleHelper.WriteLine(); haogan.change(1, true); haogan.save(); days.change_action(1); days.save(); TaskManager.OnAction("joke"); MoodSystem.OnInteraction("joke"); PhotoAlbum.Snap("first_joke"); RollItemDrop(); }
+        private static void DoChat() { string[] chats = LocManager.Get("chat_lines").Split('|'); ConsoleHelper.WriteCat(chats[rand.Next(0, chats.Length)].Replace("{0}", master)); ConsoleHelper.WriteLine(); haogan.change(1, true); haogan.save(); days.change_action(1); days.save(); TaskManager.OnAction("chat"); MoodSystem.OnInteraction("chat"); CountAndAchieve("cnt_chat", 20, "chat_20"); PhotoAlbum.Snap("first_chat"); RollItemDrop(); }
         /// <summary>
         /// The streak grows only when the last sign-in was exactly yesterday's date. Any longer
         /// gap, or a missing or unreadable streak file, restarts it at 1. For example, a stored 6
@@ -1420,7 +1420,7 @@ namespace 猫娘
             int affectionBonus = 0, coinsBonus = 0, useItemId = -1, useCount = 1, rewardItemId = -1, rewardCount = 1;
 
             bool hasFish = 猫娘.item.quantity != null && 猫娘.item.quantity.Length > 0 && 猫娘.item.quantity[0] > 0;
-            bool hasHairband = 猫娘.item.quantity != null && 猫娘.item.quantity.Length > 5 && 猫娘.item.quantity[5] > 0;
+            bool hasWand = 猫娘.item.quantity != null && 猫娘.item.quantity.Length > 5 && 猫娘.item.quantity[5] > 0;
 
             switch (evtType)
             {
@@ -1444,7 +1444,7 @@ namespace 猫娘
                     }
                     break;
                 case "play":
-                    if (hasHairband)
+                    if (hasWand)
                     {
                         opts = LocManager.GetList("event_play_wand_opts");
                         opts[0] = string.Format(opts[0], 猫娘.item.quantity[5]);
@@ -1685,8 +1685,6 @@ namespace 猫娘
             haogan.PendingEvent = null;
             ConsoleHelper.WriteLine();
         }
-
-        public Program() { }
 
         private static void DoBuy(string cmd)
         {
