@@ -285,18 +285,18 @@ namespace 猫娘
             if (!Directory.Exists(olddir)) return;
             var map = new Dictionary<string, string>
             {
-                { "好感度.nyasave", "save/affection.nyasave" },
-                { "item.nyasave", "save/items.nyasave" },
-                { "item_quantity.nyasave", "save/quantities.nyasave" },
-                { "achievements.nyasave", "save/achievements.nyasave" },
-                { "coins.nyasave", "save/coins.nyasave" },
-                { "days.txt", "save/days.dat" },
-                { "register.txt", "save/register.dat" },
-                { "register_last.txt", "save/register_last.dat" },
-                { "streak.txt", "save/streak.dat" },
-                { "speak.txt", "config/speak.dat" },
-                { "call.txt", "config/call.dat" },
-                { "name.txt", "config/name.dat" },
+                { "好感度.nyasave", Constants.AffectionFile },
+                { "item.nyasave", Constants.ItemFile },
+                { "item_quantity.nyasave", Constants.ItemQuantityFile },
+                { "achievements.nyasave", Constants.AchievementFile },
+                { "coins.nyasave", Constants.CoinsFile },
+                { "days.txt", Constants.DaysFile },
+                { "register.txt", Constants.RegisterFile },
+                { "register_last.txt", Constants.RegisterLastFile },
+                { "streak.txt", Constants.StreakFile },
+                { "speak.txt", Constants.SpeakFile },
+                { "call.txt", Constants.CallFile },
+                { "name.txt", Constants.NameFile },
                 { "story_25.txt", null },
                 { "story_50.txt", null },
             };
@@ -332,12 +332,12 @@ namespace 猫娘
             MarkerManager.Set("cnt_launch", _launchCount.ToString());
             // Imports flags from the old story files into markers after migration, because
             // MigrateOldFiles leaves the story_25 and story_50 files in place.
-            MarkerManager.MigrateFromFile("story_100.txt", "story_100");
+            MarkerManager.MigrateFromFile(Constants.Story100File, "story_100");
             MarkerManager.MigrateFromFile("story_25.txt", "story_25");
             MarkerManager.MigrateFromFile("story_50.txt", "story_50");
             if (!win7)
             {
-                if (!File.Exists("updata.exe"))
+                if (!File.Exists(Constants.UpdateExeName))
                 {
                     DownloadUpdateTool();
                 }
@@ -345,19 +345,19 @@ namespace 猫娘
                 {
                     try
                     {
-                        string curMd5 = CalculateMD5Hash("updata.exe");
+                        string curMd5 = CalculateMD5Hash(Constants.UpdateExeName);
                         // The updater is run only if its MD5 matches this fixed value. On a
                         // mismatch, the user chooses whether it is deleted and downloaded again.
-                        if (curMd5 != "3d17ddb25d90dfd3b0bd2c8252278d7e")
+                        if (curMd5 != Constants.UpdateExeMD5)
                         {
                             ConsoleHelper.WriteError(LocManager.Get("sys_update_verify_updater_fail"));
                             ConsoleHelper.WriteLine();
-                            ConsoleHelper.WriteColoredLine(LocManager.Get("sys_verify_expected", "3d17ddb25d90dfd3b0bd2c8252278d7e"), ConsoleColor.DarkGray);
+                            ConsoleHelper.WriteColoredLine(LocManager.Get("sys_verify_expected", Constants.UpdateExeMD5), ConsoleColor.DarkGray);
                             ConsoleHelper.WriteColoredLine(LocManager.Get("sys_verify_actual", curMd5), ConsoleColor.DarkGray);
                             ConsoleHelper.WriteColored(LocManager.Get("sys_update_redl_confirm"), ConsoleColor.Yellow);
                             if (Console.ReadLine()?.Trim().ToLower() == "y")
                             {
-                                try { File.Delete("updata.exe"); } catch { }
+                                try { File.Delete(Constants.UpdateExeName); } catch { }
                                 EnsureUpdateTool();
                             }
                             else
@@ -411,7 +411,7 @@ namespace 猫娘
         /// </summary>
         private static void InitItems()
         {
-            int maxCount = 20;
+            int maxCount = Constants.ItemCount;
             if (!item.loaditem())
             {
                 item.setid(maxCount);
@@ -451,9 +451,9 @@ namespace 猫娘
         /// </summary>
         private static void InitSpeakState()
         {
-            if (SaveHelper.FileExists("config/speak.dat"))
+            if (SaveHelper.FileExists(Constants.SpeakFile))
             {
-                string stored = SaveHelper.ReadFirstLine("config/speak.dat");
+                string stored = SaveHelper.ReadFirstLine(Constants.SpeakFile);
                 if (stored == "false")
                 {
                     jinyan = false;
@@ -494,21 +494,21 @@ namespace 猫娘
 
         private static void ShowWelcome()
         {
-            if (SaveHelper.FileExists("config/call.dat"))
-                master = SaveHelper.ReadAllText("config/call.dat")?.Trim() ?? LocManager.Get("default_master");
+            if (SaveHelper.FileExists(Constants.CallFile))
+                master = SaveHelper.ReadAllText(Constants.CallFile)?.Trim() ?? LocManager.Get("default_master");
             else
                 master = LocManager.Get("default_master");
-            if (SaveHelper.FileExists("config/name.dat"))
-                name = SaveHelper.ReadAllText("config/name.dat")?.Trim() ?? LocManager.Get("default_name");
+            if (SaveHelper.FileExists(Constants.NameFile))
+                name = SaveHelper.ReadAllText(Constants.NameFile)?.Trim() ?? LocManager.Get("default_name");
             else
                 name = LocManager.Get("default_name");
             int registerCount = 0;
             bool canRegister = true;
             string lastRegDate = "";
-            if (SaveHelper.FileExists("save/register.dat"))
+            if (SaveHelper.FileExists(Constants.RegisterFile))
             {
-                int.TryParse(SaveHelper.ReadFirstLine("save/register.dat"), out registerCount);
-                lastRegDate = SaveHelper.ReadFirstLine("save/register_last.dat") ?? "";
+                int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile), out registerCount);
+                lastRegDate = SaveHelper.ReadFirstLine(Constants.RegisterLastFile) ?? "";
                 if (!string.IsNullOrEmpty(lastRegDate))
                 {
                     // An unparseable last date leaves canRegister true, so the reminder is shown.
@@ -556,7 +556,7 @@ namespace 猫娘
 
         private static string GetCallerName()
         {
-            string cn = SaveHelper.ReadAllText("config/call.dat")?.Trim();
+            string cn = SaveHelper.ReadAllText(Constants.CallFile)?.Trim();
             if (string.IsNullOrEmpty(cn)) return LocManager.Get("sys_nya_default_caller");
             return cn;
         }
@@ -574,15 +574,15 @@ namespace 猫娘
 
         private static void DownloadUpdateTool()
         {
-            if (File.Exists("updata.exe")) return;
+            if (File.Exists(Constants.UpdateExeName)) return;
             try
             {
                 using (var wc = NewWebClient())
-                    wc.DownloadFile("https://mirror.nekocat.example/c%23/updata.exe", "updata.exe");
+                    wc.DownloadFile("https://mirror.nekocat.example/c%23/updata.exe", Constants.UpdateExeName);
                 // A download whose hash doesn't match is deleted so that it is never launched
                 // later. All network and file errors are ignored here.
-                if (CalculateMD5Hash("updata.exe") != "3d17ddb25d90dfd3b0bd2c8252278d7e")
-                    try { File.Delete("updata.exe"); } catch { }
+                if (CalculateMD5Hash(Constants.UpdateExeName) != Constants.UpdateExeMD5)
+                    try { File.Delete(Constants.UpdateExeName); } catch { }
             }
             catch { }
         }
@@ -611,7 +611,7 @@ namespace 猫娘
                             // and the target exe name, and this process then exits so that its exe
                             // can be replaced. It exits without saving: this runs at start, before
                             // the save is loaded, and markers are written as they are set.
-                            Process.Start("updata.exe", "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
+                            Process.Start(Constants.UpdateExeName, "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
                             Environment.Exit(0);
                         }
                     }
@@ -650,7 +650,7 @@ namespace 猫娘
                             {
                                 string exe = Assembly.GetExecutingAssembly().Location;
                                 File.Copy(exe, exe + ".bak", true);
-                                Process.Start("updata.exe", "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
+                                Process.Start(Constants.UpdateExeName, "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
                                 SafeShutdown(0);
                             }
                         }
@@ -697,18 +697,18 @@ namespace 猫娘
         /// </summary>
         private static bool EnsureUpdateTool()
         {
-            if (File.Exists("updata.exe"))
+            if (File.Exists(Constants.UpdateExeName))
             {
                 string curMd5 = "";
-                try { curMd5 = CalculateMD5Hash("updata.exe"); if (curMd5 == "3d17ddb25d90dfd3b0bd2c8252278d7e") return true; }
+                try { curMd5 = CalculateMD5Hash(Constants.UpdateExeName); if (curMd5 == Constants.UpdateExeMD5) return true; }
                 catch { }
                 ConsoleHelper.WriteColoredLine(LocManager.Get("sys_update_verify_updater_fail") + " [" + curMd5 + "]", ConsoleColor.DarkGray);
-                try { File.Delete("updata.exe"); } catch { }
+                try { File.Delete(Constants.UpdateExeName); } catch { }
             }
             try
             {
                 ConsoleHelper.WriteSystem(LocManager.Get("sys_update_dl_updater"));
-                using (var wc = NewWebClient()) wc.DownloadFile("https://mirror.nekocat.example/c%23/updata.exe", "updata.exe");
+                using (var wc = NewWebClient()) wc.DownloadFile("https://mirror.nekocat.example/c%23/updata.exe", Constants.UpdateExeName);
                 ConsoleHelper.WriteSuccess(LocManager.Get("sys_ok"));
             }
             catch (Exception ex)
@@ -719,13 +719,13 @@ namespace 猫娘
             }
             try
             {
-                string newMd5 = CalculateMD5Hash("updata.exe");
-                if (newMd5 != "3d17ddb25d90dfd3b0bd2c8252278d7e")
+                string newMd5 = CalculateMD5Hash(Constants.UpdateExeName);
+                if (newMd5 != Constants.UpdateExeMD5)
                 {
                     ConsoleHelper.WriteError(LocManager.Get("sys_update_verify_updater_fail"));
                     ConsoleHelper.WriteLine();
-                    ConsoleHelper.WriteColoredLine(LocManager.Get("sys_verify_expected", "3d17ddb25d90dfd3b0bd2c8252278d7e") + "\n" + LocManager.Get("sys_verify_actual", newMd5), ConsoleColor.DarkGray);
-                    try { File.Delete("updata.exe"); } catch { }
+                    ConsoleHelper.WriteColoredLine(LocManager.Get("sys_verify_expected", Constants.UpdateExeMD5) + "\n" + LocManager.Get("sys_verify_actual", newMd5), ConsoleColor.DarkGray);
+                    try { File.Delete(Constants.UpdateExeName); } catch { }
                     return false;
                 }
             }
@@ -759,7 +759,7 @@ namespace 猫娘
                 {
                     string exe = Assembly.GetExecutingAssembly().Location;
                     File.Copy(exe, exe + ".bak", true);
-                    Process.Start("updata.exe", "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
+                    Process.Start(Constants.UpdateExeName, "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
                     SafeShutdown(0);
                 }
                 catch (Exception ex)
@@ -993,7 +993,7 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 // Muting raises affection by 10 and is saved, so the state survives a restart.
                 haogan.change(10, false); haogan.save(); days.change_action(1); days.save();
-                SaveHelper.WriteAllText("config/speak.dat", "true");
+                SaveHelper.WriteAllText(Constants.SpeakFile, "true");
                 jinyan = true;
             }
             else
@@ -1011,7 +1011,7 @@ namespace 猫娘
                 // Speaking is re-enabled first, and then the talk interval is set again.
                 haogan.speak(true);
                 haogan.speak(30000, 300000);
-                SaveHelper.WriteAllText("config/speak.dat", "false");
+                SaveHelper.WriteAllText(Constants.SpeakFile, "false");
                 jinyan = false;
                 achievements?.Unlock("mute_cycle");
             }
@@ -1053,18 +1053,18 @@ namespace 猫娘
 
         private static void DoRegister()
         {
-            if (SaveHelper.FileExists("save/register.dat"))
+            if (SaveHelper.FileExists(Constants.RegisterFile))
             {
                 DateTime lastDate;
-                if (!DateTime.TryParse(SaveHelper.ReadFirstLine("save/register_last.dat"), out lastDate))
+                if (!DateTime.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterLastFile), out lastDate))
                 { ConsoleHelper.WriteSystem(LocManager.Get("sys_sign_error")); ConsoleHelper.WriteLine(); lastDate = DateTime.MinValue; }
                 // If the last date can't be parsed it is treated as DateTime.MinValue, so the
                 // sign-in is allowed rather than blocked.
                 if (riqiduibi(lastDate, DateTime.Now))
                 {
-                    int total; int.TryParse(SaveHelper.ReadFirstLine("save/register.dat") ?? "0", out total); total++;
-                    SaveHelper.WriteAllText("save/register.dat", total.ToString());
-                    SaveHelper.WriteAllText("save/register_last.dat", DateTime.Now.ToString());
+                    int total; int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile) ?? "0", out total); total++;
+                    SaveHelper.WriteAllText(Constants.RegisterFile, total.ToString());
+                    SaveHelper.WriteAllText(Constants.RegisterLastFile, DateTime.Now.ToString());
                     int streak = CalcStreak(lastDate);
                     int coinReward = 10; string bonusMsg = "";
                     // Only the highest tier that applies is used. A streak of 7 or more gives 25
@@ -1085,8 +1085,8 @@ namespace 猫娘
             {
                 // On the first sign-in all three files are created together, so later sign-ins can
                 // rely on register_last.dat and streak.dat existing alongside register.dat.
-                SaveHelper.WriteAllText("save/register.dat", "1"); SaveHelper.WriteAllText("save/register_last.dat", DateTime.Now.ToString()); SaveHelper.WriteAllText("save/streak.dat", "1");
-                string callerName = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
+                SaveHelper.WriteAllText(Constants.RegisterFile, "1"); SaveHelper.WriteAllText(Constants.RegisterLastFile, DateTime.Now.ToString()); SaveHelper.WriteAllText(Constants.StreakFile, "1");
+                string callerName = SaveHelper.FileExists(Constants.CallFile) ? SaveHelper.ReadAllText(Constants.CallFile)?.Trim() : "";
                 string nc = !string.IsNullOrEmpty(callerName) ? callerName : LocManager.Get("sys_nya_default_caller");
                 ConsoleHelper.WriteSuccess(LocManager.Get("sign_ok_new", nc, 1)); ShopManager.AddCoins(10); item.randomgetitem(1); ConsoleHelper.WriteLine();
                 TaskManager.OnAction("sign");
@@ -1105,16 +1105,16 @@ namespace 猫娘
         /// <summary>
         /// Everything after "nya call " is stored as it is, untrimmed.
         /// </summary>
-        private static void DoNyaCall(string cmd) { SaveHelper.WriteAllText("config/call.dat", cmd.Substring(9)); master = cmd.Substring(9); ConsoleHelper.WriteSuccess(LocManager.Get("ui_call_ok")); ConsoleHelper.WriteLine(); }
-        private static void DoNyaNya() { if (SaveHelper.FileExists("config/call.dat")) { string cn = SaveHelper.ReadAllText("config/call.dat")?.Trim(); ConsoleHelper.WriteCat(LocManager.Get("ui_nya_nya_call", cn)); } else { ConsoleHelper.WriteCat(LocManager.Get("ui_nya_nya")); } ConsoleHelper.WriteLine(); }
-        private static void DoNyaName(string cmd) { SaveHelper.WriteAllText("config/name.dat", cmd.Substring(9)); name = cmd.Substring(9); ConsoleHelper.WriteSuccess(LocManager.Get("ui_setting_name")); ConsoleHelper.WriteLine(); }
+        private static void DoNyaCall(string cmd) { SaveHelper.WriteAllText(Constants.CallFile, cmd.Substring(9)); master = cmd.Substring(9); ConsoleHelper.WriteSuccess(LocManager.Get("ui_call_ok")); ConsoleHelper.WriteLine(); }
+        private static void DoNyaNya() { if (SaveHelper.FileExists(Constants.CallFile)) { string cn = SaveHelper.ReadAllText(Constants.CallFile)?.Trim(); ConsoleHelper.WriteCat(LocManager.Get("ui_nya_nya_call", cn)); } else { ConsoleHelper.WriteCat(LocManager.Get("ui_nya_nya")); } ConsoleHelper.WriteLine(); }
+        private static void DoNyaName(string cmd) { SaveHelper.WriteAllText(Constants.NameFile, cmd.Substring(9)); name = cmd.Substring(9); ConsoleHelper.WriteSuccess(LocManager.Get("ui_setting_name")); ConsoleHelper.WriteLine(); }
         private static void DoNyaRestart() { SafeRestart(); }
         /// <summary>
         /// A local help file in the current language is used first, then help.txt, then a download.
         /// The help command is blocked in win7 mode.
         /// </summary>
         private static void DoNyaHelp() { if (win7) { ConsoleHelper.WriteSystem(LocManager.Get("sys_win7_block")); ConsoleHelper.WriteLine(); } else { string suffix = LocManager.CurrentLang == "en" ? "_en" : LocManager.CurrentLang == "ja" ? "_ja" : ""; string fname = "help" + suffix + ".txt"; if (!File.Exists(fname)) fname = "help.txt"; if (File.Exists(fname)) { try { ConsoleHelper.WriteSystem(File.ReadAllText(fname, Encoding.UTF8)); ConsoleHelper.WriteLine(); return; } catch { } } try { using (var wc = NewWebClient()) { string url = LocManager.CurrentLang == "en" ? "https://mirror.nekocat.example/c%23/nya-aicoding/help_en.txt" : LocManager.CurrentLang == "ja" ? "https://mirror.nekocat.example/c%23/nya-aicoding/help_ja.txt" : "https://mirror.nekocat.example/c%23/nya-aicoding/help.txt"; byte[] bytes = wc.DownloadData(url); ConsoleHelper.WriteSystem(Encoding.UTF8.GetString(bytes)); ConsoleHelper.WriteLine(); } } catch { ConsoleHelper.WriteError(LocManager.Get("nya_help_fail")); } } }
-        private static void DoNyaReg() { if (SaveHelper.FileExists("save/register.dat")) { string count = SaveHelper.ReadFirstLine("save/register.dat"); string date = SaveHelper.ReadFirstLine("save/register_last.dat"); string cn = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : ""; if (!string.IsNullOrEmpty(cn)) ConsoleHelper.WriteCat(LocManager.Get("nya_reg_info", cn, count, date)); else ConsoleHelper.WriteCat(LocManager.Get("nya_reg_no_call", count, date)); } else { string cn = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : ""; if (!string.IsNullOrEmpty(cn)) ConsoleHelper.WriteCat(LocManager.Get("nya_reg_none", cn)); else ConsoleHelper.WriteCat(LocManager.Get("nya_reg_no_call_none")); } ConsoleHelper.WriteLine(); }
+        private static void DoNyaReg() { if (SaveHelper.FileExists(Constants.RegisterFile)) { string count = SaveHelper.ReadFirstLine(Constants.RegisterFile); string date = SaveHelper.ReadFirstLine(Constants.RegisterLastFile); string cn = SaveHelper.FileExists(Constants.CallFile) ? SaveHelper.ReadAllText(Constants.CallFile)?.Trim() : ""; if (!string.IsNullOrEmpty(cn)) ConsoleHelper.WriteCat(LocManager.Get("nya_reg_info", cn, count, date)); else ConsoleHelper.WriteCat(LocManager.Get("nya_reg_no_call", count, date)); } else { string cn = SaveHelper.FileExists(Constants.CallFile) ? SaveHelper.ReadAllText(Constants.CallFile)?.Trim() : ""; if (!string.IsNullOrEmpty(cn)) ConsoleHelper.WriteCat(LocManager.Get("nya_reg_none", cn)); else ConsoleHelper.WriteCat(LocManager.Get("nya_reg_no_call_none")); } ConsoleHelper.WriteLine(); }
         /// <summary>
         /// With no argument, the current language is exported. With "all", every language goes into
         /// one file. Any other code has to be known to LocManager, or the export is refused before
@@ -1123,10 +1123,10 @@ namespace 猫娘
         private static void DoNyaExport(string lang)
         {
             string json; string fname; string msg;
-            if (string.IsNullOrEmpty(lang)) { json = LocManager.ExportCurrentLang(); fname = Path.Combine("猫娘的小本本", "lang_" + LocManager.CurrentLang + ".json"); msg = LocManager.Get("sys_export_ok", LocManager.CurrentLang, fname); }
-            else if (lang.ToLowerInvariant() == "all") { json = LocManager.ExportAllLangs(); fname = Path.Combine("猫娘的小本本", "lang.json"); msg = LocManager.Get("sys_export_ok", "all", fname); }
-            else { json = LocManager.ExportLang(lang); if (json == null) { ConsoleHelper.WriteError(LocManager.Get("sys_export_bad_lang", lang)); ConsoleHelper.WriteLine(); return; } fname = Path.Combine("猫娘的小本本", "lang_" + lang.ToLowerInvariant() + ".json"); msg = LocManager.Get("sys_export_ok", lang.ToLowerInvariant(), fname); }
-            try { Directory.CreateDirectory("猫娘的小本本"); File.WriteAllText(fname, json, Encoding.UTF8); ConsoleHelper.WriteSuccess(msg); } catch (Exception ex) { ConsoleHelper.WriteError(LocManager.Get("sys_export_fail", ex.Message)); }
+            if (string.IsNullOrEmpty(lang)) { json = LocManager.ExportCurrentLang(); fname = Path.Combine(Constants.BaseDataDir, "lang_" + LocManager.CurrentLang + ".json"); msg = LocManager.Get("sys_export_ok", LocManager.CurrentLang, fname); }
+            else if (lang.ToLowerInvariant() == "all") { json = LocManager.ExportAllLangs(); fname = Path.Combine(Constants.BaseDataDir, "lang.json"); msg = LocManager.Get("sys_export_ok", "all", fname); }
+            else { json = LocManager.ExportLang(lang); if (json == null) { ConsoleHelper.WriteError(LocManager.Get("sys_export_bad_lang", lang)); ConsoleHelper.WriteLine(); return; } fname = Path.Combine(Constants.BaseDataDir, "lang_" + lang.ToLowerInvariant() + ".json"); msg = LocManager.Get("sys_export_ok", lang.ToLowerInvariant(), fname); }
+            try { Directory.CreateDirectory(Constants.BaseDataDir); File.WriteAllText(fname, json, Encoding.UTF8); ConsoleHelper.WriteSuccess(msg); } catch (Exception ex) { ConsoleHelper.WriteError(LocManager.Get("sys_export_fail", ex.Message)); }
             ConsoleHelper.WriteLine();
         }
         private static void RestartApp() { SafeRestart(); }
@@ -1193,7 +1193,7 @@ namespace 猫娘
         private static void DoNyaValue(string cmd) {
             int v;
             if (int.TryParse(cmd.Substring(9).Trim(), out v)) {
-                v = Math.Max(0, Math.Min(v, 999));
+                v = Math.Max(0, Math.Min(v, Constants.MaxAffection));
                 haogan.value(v);
                 haogan.save();
                 ConsoleHelper.UpdateTitle();
@@ -1207,7 +1207,7 @@ namespace 猫娘
             ConsoleHelper.WriteLine();
             int aff = haogan.get(); string affBar = GetAffectionBar(aff);
             ConsoleHelper.WriteColored(LocManager.Get("status_affection"), ConsoleColor.White);
-            ConsoleHelper.WriteColoredLine(aff + "/999  [" + affBar + "]", ConsoleHelper.GetAffectionColor(aff));
+            ConsoleHelper.WriteColoredLine(aff + "/" + Constants.MaxAffection + "  [" + affBar + "]", ConsoleHelper.GetAffectionColor(aff));
             ConsoleHelper.WriteColored(LocManager.Get("status_mood"), ConsoleColor.White);
             ConsoleHelper.WriteColoredLine(MoodSystem.Emoji + " " + MoodSystem.MoodName + (string.IsNullOrEmpty(MoodSystem.Reason) ? "" : " (" + MoodSystem.Reason + ")"), ConsoleColor.Yellow);
             ConsoleHelper.WriteColored(LocManager.Get("status_stage"), ConsoleColor.White);
@@ -1216,7 +1216,7 @@ namespace 猫娘
             ConsoleHelper.WriteColoredLine(LocManager.Get("days_fmt", days.day), ConsoleColor.Cyan);
             SeasonSystem.Display();
             ConsoleHelper.WriteColored(LocManager.Get("status_action"), ConsoleColor.White);
-            ConsoleHelper.WriteColoredLine(days.get_available_action() + "/5", days.get_available_action() > 3 ? ConsoleColor.Green : ConsoleColor.Yellow);
+            ConsoleHelper.WriteColoredLine(days.get_available_action() + "/" + Constants.MaxAction, days.get_available_action() > 3 ? ConsoleColor.Green : ConsoleColor.Yellow);
             ConsoleHelper.WriteColored(LocManager.Get("status_mute"), ConsoleColor.White);
             ConsoleHelper.WriteColoredLine(jinyan ? LocManager.Get("status_muted") : LocManager.Get("status_free"), jinyan ? ConsoleColor.Red : ConsoleColor.Green);
             ConsoleHelper.WriteColored(LocManager.Get("status_launch"), ConsoleColor.White);
@@ -1245,7 +1245,7 @@ namespace 猫娘
         /// 20 symbols scaled to 999. For example, 500 becomes (int)(500 / 999 × 20) = 10 filled
         /// hearts. Values above 999 are capped at 20.
         /// </summary>
-        private static string GetAffectionBar(int value) { int barLen = (int)((double)value / 999 * 20); if (barLen > 20) barLen = 20; string bar = ""; for (int b = 0; b < 20; b++) bar += b < barLen ? "♥" : "♡"; return bar; }
+        private static string GetAffectionBar(int value) { int barLen = (int)((double)value / Constants.MaxAffection * 20); if (barLen > 20) barLen = 20; string bar = ""; for (int b = 0; b < 20; b++) bar += b < barLen ? "♥" : "♡"; return bar; }
 
         private static void DoWhine()
         {
@@ -1393,7 +1393,7 @@ namespace 猫娘
         /// with yesterday's sign-in becomes 7, which reaches the 7-day reward tier. The new value
         /// is written back before returning.
         /// </summary>
-        private static int CalcStreak(DateTime lastDate) { string prev = SaveHelper.ReadFirstLine("save/streak.dat"); int streak = 0; int.TryParse(prev, out streak); DateTime yesterday = DateTime.Now.AddDays(-1); if (lastDate.Year == yesterday.Year && lastDate.Month == yesterday.Month && lastDate.Day == yesterday.Day) streak++; else streak = 1; SaveHelper.WriteAllText("save/streak.dat", streak.ToString()); return streak; }
+        private static int CalcStreak(DateTime lastDate) { string prev = SaveHelper.ReadFirstLine(Constants.StreakFile); int streak = 0; int.TryParse(prev, out streak); DateTime yesterday = DateTime.Now.AddDays(-1); if (lastDate.Year == yesterday.Year && lastDate.Month == yesterday.Month && lastDate.Day == yesterday.Day) streak++; else streak = 1; SaveHelper.WriteAllText(Constants.StreakFile, streak.ToString()); return streak; }
 
         /// <summary>
         /// PendingEvent has the form "type|message". If there is no separator at position 1 or
