@@ -9,7 +9,7 @@ namespace 猫娘
     {
         // flag: 1 = owns it
         // Each item: id, description key, cost, action/affection/coin bonus
-        private static readonly (string id, string desc, int cost, int aBonus, int affBonus, int coinBonus)[] _furniture = new[]
+        private static readonly (string id, string desc, int cost, int actionBonus, int affBonus, int coinBonus)[] _furniture = new[]
         {
             ("scratch",  "decor_scratch",  15,  0, 1, 0),
             ("cushion",  "decor_cushion",  30,  0, 2, 0),
@@ -74,7 +74,7 @@ namespace 猫娘
         {
             // Bonuses are summed fresh on each read from the markers; with all six owned this
             // gives 3 actions, 4 affection and 15 coins.
-            get { int b = 0; foreach (var f in _furniture) if (Has(f.id)) b += f.aBonus; return b; }
+            get { int b = 0; foreach (var f in _furniture) if (Has(f.id)) b += f.actionBonus; return b; }
         }
 
         public static int DailyAffBonus
@@ -104,7 +104,7 @@ namespace 猫娘
                 if (!owned)
                 {
                     string effects = "";
-                    if (item.aBonus > 0) effects += LocManager.Get("decor_eff_action", item.aBonus) + " ";
+                    if (item.actionBonus > 0) effects += LocManager.Get("decor_eff_action", item.actionBonus) + " ";
                     if (item.affBonus > 0) effects += LocManager.Get("decor_eff_aff", item.affBonus) + " ";
                     if (item.coinBonus > 0) effects += LocManager.Get("decor_eff_coin", item.coinBonus);
                     ConsoleHelper.WriteColoredLine("      " + effects, ConsoleColor.DarkGray);

@@ -33,7 +33,7 @@ namespace 猫娘
 
         // Plant: (nameKey, growDays, dropItem, quantity, bonusSeason)
         // dropItem: -1 = coins
-        private static readonly (string N, int D, int I, int Q, int B)[] PlantDefs = new[]
+        private static readonly (string NameKey, int GrowDays, int DropItem, int Quantity, int BonusSeason)[] PlantDefs = new[]
         {
             ("plant_catmint", 2, 6, 1, 1),
             ("plant_fishflower", 3, 0, 3, 2),
@@ -55,7 +55,7 @@ namespace 猫娘
             // The flag is set before reading, so a missing or empty save is never read again
             // during the run and leaves all plots empty.
             _loaded = true;
-            string data = SaveHelper.LoadEncrypted("save/garden.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.GardenFile);
             for (int i = 0; i < PlotCount; i++)
                 _plots[i] = new Plot { PlantId = -1 };
             if (string.IsNullOrEmpty(data)) return;
@@ -90,7 +90,7 @@ namespace 猫娘
             {
                 sb.AppendLine(i + "|" + _plots[i].PlantId + "|" + _plots[i].PlantedDay + "|" + _plots[i].WateredDays + "|" + (_plots[i].WateredToday ? "1" : "0"));
             }
-            SaveHelper.SaveEncrypted("save/garden.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.GardenFile, sb.ToString());
         }
 
         /// <summary>Called at day end — reset watered flag, hint about mature plants</summary>
@@ -126,7 +126,7 @@ namespace 猫娘
         {
             Plot p = _plots[plotIdx];
             if (p.PlantId < 0 || p.PlantId >= PlantDefs.Length) return false;
-            int grow = PlantDefs[p.PlantId].D;
+            int grow = PlantDefs[p.PlantId].GrowDays;
             return (day - p.PlantedDay) >= grow && p.WateredDays >= grow;
         }
 
@@ -177,7 +177,7 @@ namespace 猫娘
                 WateredToday = false
             };
             Save();
-            string seedName = LocManager.Get(PlantDefs[seedId].N);
+            string seedName = LocManager.Get(PlantDefs[seedId].NameKey);
             ConsoleHelper.WriteSuccess(LocManager.Get("garden_planted", seedName, plotIdx + 1));
             ConsoleHelper.WriteLine();
             // Planting uses one action, and the days state is saved right after.
@@ -231,29 +231,30 @@ namespace 猫娘
             {
                 // rem can be zero or negative when enough days have passed but waterings are
                 // short. Math.Max makes the message say at least 1.
-                int rem = PlantDefs[_plots[plotIdx].PlantId].D - (day - _plots[plotIdx].PlantedDay);
+                int rem = PlantDefs[_plots[plotIdx].PlantId].GrowDays - (day - _plots[plotIdx].PlantedDay);
                 ConsoleHelper.WriteSystem(LocManager.Get("garden_not_ready", Math.Max(1, rem)));
                 ConsoleHelper.WriteLine(); return;
             }
             var d = PlantDefs[_plots[plotIdx].PlantId];
-            string plantName = LocManager.Get(d.N);
-            int price = d.Q;
-            // B is a 1-based season number, compared to CurrentSeason + 1, and 0 means no bonus. A
-            // plant with B = 1 gets the bonus when CurrentSeason is 0.
-            bool bonus = d.B != 0 && (int)SeasonSystem.CurrentSeason + 1 == d.B;
+            string plantName = LocManager.Get(d.NameKey);
+            int price = d.Quantity;
+            // BonusSeason is a 1-based season number, compared to CurrentSeason + 1, and 0 means no
+            // bonus. A plant with BonusSeason = 1 gets the bonus when CurrentSeason is 0.
+            bool bonus = d.BonusSeason != 0 && (int)SeasonSystem.CurrentSeason + 1 == d.BonusSeason;
             // The in-season yield is doubled. For example, clover gives 100 coins instead of 50.
             if (bonus) price *= 2;
-            // A drop item of -1 pays coins, and any other value adds Q (or 2Q) of that item.
-            if (d.I == -1)
+            // A drop item of -1 pays coins, and any other value adds Quantity (or twice it) of
+            // that item.
+            if (d.DropItem == -1)
             {
                 ShopManager.AddCoins(price);
                 ConsoleHelper.WriteSuccess(LocManager.Get("garden_harvested_coin", plantName, price));
             }
             else
             {
-                Program.item?.getitem(d.I, price);
+                Program.item?.getitem(d.DropItem, price);
                 Program.item?.saveitemquantity();
-                ConsoleHelper.WriteSuccess(LocManager.Get("garden_harvested", plantName, price, LocManager.Get("item_name_" + d.I)));
+                ConsoleHelper.WriteSuccess(LocManager.Get("garden_harvested", plantName, price, LocManager.Get("item_name_" + d.DropItem)));
             }
             // The plot is emptied only after the reward has been given.
             _plots[plotIdx] = new Plot { PlantId = -1 };
@@ -272,7 +273,7 @@ namespace 猫娘
             }
             // The "grown" marker is keyed by the drop item id, not the plant id. Clover is
             // therefore recorded as grown_plant_-1.
-            MarkerManager.Set("grown_plant_" + d.I, "1");
+            MarkerManager.Set("grown_plant_" + d.DropItem, "1");
             CheckAllPlants();
             ConsoleHelper.WriteLine();
         }
@@ -285,7 +286,7 @@ namespace 猫娘
         {
             for (int i = 0; i < PlantDefs.Length; i++)
             {
-                if (!MarkerManager.Has("grown_plant_" + PlantDefs[i].I)) return;
+                if (!MarkerManager.Has("grown_plant_" + PlantDefs[i].DropItem)) return;
             }
             Program.achievements?.Unlock("garden_all");
         }
@@ -311,9 +312,9 @@ namespace 猫娘
                 {
                     // elapsed can be higher than grow when the plant is still short of waterings.
                     int elapsed = day - p.PlantedDay;
-                    int grow = PlantDefs[p.PlantId].D;
+                    int grow = PlantDefs[p.PlantId].GrowDays;
                     icon = "[~]";
-                    desc = LocManager.Get(PlantDefs[p.PlantId].N) + " (" + elapsed + "/" + grow + "d)" +
+                    desc = LocManager.Get(PlantDefs[p.PlantId].NameKey) + " (" + elapsed + "/" + grow + "d)" +
                            (p.WateredToday ? " " + LocManager.Get("garden_watered_icon") : "");
                 }
                 ConsoleHelper.WriteColored("  地" + (i + 1) + " " + icon + " ", ConsoleColor.White);
