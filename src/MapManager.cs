@@ -399,7 +399,7 @@ namespace 猫娘
         {
             ConsoleHelper.WriteSystem(LocManager.Get("map_depart"));
             ConsoleHelper.WriteLine();
-            System.Threading.Thread.Sleep(500);
+            Thread.Sleep(500);
 
             // Home gets a plain "..." instead of the walking text. Some destinations add an extra
             // transport line after it.
@@ -415,11 +415,11 @@ namespace 猫娘
 
             Thread.Sleep(600);
             ConsoleHelper.WriteLine();
-            ConsoleHelper.WriteSuccess($"{LocManager.Get("map_arrive", target.Name)}");
+            ConsoleHelper.WriteSuccess(LocManager.Get("map_arrive", target.Name));
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteColoredLine("  " + target.Description, ConsoleColor.Gray);
             ConsoleHelper.WriteLine();
-            System.Threading.Thread.Sleep(400);
+            Thread.Sleep(400);
 
             // 猫娘的反应
             string catReaction = LocManager.Get("map_joy", target.Name, (target.Id != "home" ? LocManager.Get("map_joy_out") : LocManager.Get("map_joy_home")));
@@ -522,8 +522,7 @@ namespace 猫娘
             if (chance < 15)
             {
                 Thread.Sleep(300);
-                int delta = 1;
-                Program.haogan.change(delta, true);
+                Program.haogan.change(1, true);
                 Program.haogan.save();
             }
         }

@@ -38,7 +38,7 @@ namespace 猫娘
         {
             if (_loaded) return;
             _loaded = true;
-            string data = SaveHelper.LoadEncrypted("save/npcs.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.NpcFile);
             for (int i = 0; i < 3; i++)
                 _npcs[i] = new NpcData();
             if (string.IsNullOrEmpty(data)) return;
@@ -70,7 +70,7 @@ namespace 猫娘
             {
                 sb.AppendLine(i + "|" + _npcs[i].Friendship + "|" + _npcs[i].VisitCount + "|" + _npcs[i].LastVisitDay);
             }
-            SaveHelper.SaveEncrypted("save/npcs.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.NpcFile, sb.ToString());
         }
 
         // Chance for an NPC to visit on the given day
