@@ -279,7 +279,6 @@ namespace 猫娘
     // ============================================================================
     public static class CatDiary
     {
-        private const string DiaryFile = "diary.txt";
         private static Random _rand = new Random();
 
         private static readonly object _writeLock = new object();
@@ -297,7 +296,7 @@ namespace 猫娘
             // The lock only orders writers inside this process; ReadAll takes no lock.
             lock (_writeLock)
             {
-                string path = SaveHelper.GetPath(DiaryFile);
+                string path = SaveHelper.GetPath(Constants.DiaryFile);
                 // Creates DataDir, which must be the folder GetPath resolves into, or
                 // AppendAllText fails on a fresh install.
                 System.IO.Directory.CreateDirectory(Constants.DataDir);
@@ -311,7 +310,7 @@ namespace 猫娘
 
         public static string[] ReadAll()
         {
-            string path = SaveHelper.GetPath(DiaryFile);
+            string path = SaveHelper.GetPath(Constants.DiaryFile);
             if (!System.IO.File.Exists(path)) return new string[0];
             string content = System.IO.File.ReadAllText(path, System.Text.Encoding.UTF8);
             return content.Split(new[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries);

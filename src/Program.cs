@@ -374,7 +374,7 @@ namespace 猫娘
                 }
             }
             if (updateCheck && !win7) { CheckUpdate(); }
-            string bakPath = Assembly.GetExecutingAssembly().Location + ".bak";
+            string bakPath = Assembly.GetExecutingAssembly().Location + Constants.BackupExtension;
             if (File.Exists(bakPath)) { File.Delete(bakPath); }
             Thread.Sleep(100);
             days.initialization();
@@ -606,7 +606,7 @@ namespace 猫娘
                             string exe = Assembly.GetExecutingAssembly().Location;
                             // The running exe is copied to .bak before the updater starts. The
                             // next launch deletes that .bak during InitData.
-                            File.Copy(exe, exe + ".bak", true);
+                            File.Copy(exe, exe + Constants.BackupExtension, true);
                             // The updater receives the download address, the checksum file address
                             // and the target exe name, and this process then exits so that its exe
                             // can be replaced. It exits without saving: this runs at start, before
@@ -649,7 +649,7 @@ namespace 猫娘
                             if (Console.ReadLine() == "y" && EnsureUpdateTool())
                             {
                                 string exe = Assembly.GetExecutingAssembly().Location;
-                                File.Copy(exe, exe + ".bak", true);
+                                File.Copy(exe, exe + Constants.BackupExtension, true);
                                 Process.Start(Constants.UpdateExeName, "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
                                 SafeShutdown(0);
                             }
@@ -758,7 +758,7 @@ namespace 猫娘
                 try
                 {
                     string exe = Assembly.GetExecutingAssembly().Location;
-                    File.Copy(exe, exe + ".bak", true);
+                    File.Copy(exe, exe + Constants.BackupExtension, true);
                     Process.Start(Constants.UpdateExeName, "https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt 猫娘.exe");
                     SafeShutdown(0);
                 }
